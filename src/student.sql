@@ -1,0 +1,5 @@
+CREATE TABLE student
+(
+    id INT NOT NULL PRIMARY KEY,
+    name NVARCHAR(50) NOT NULL
+);
