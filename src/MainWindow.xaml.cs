@@ -134,9 +134,15 @@ namespace 学生信息管理系统
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message, "系统提示");
-                    // On any failure the caption returns to the disconnected state so the next
-                    // click tries again.
+                    // On any failure the connection is closed and the window returns to the
+                    // disconnected state so the next click tries again.
+                    conn?.Close();
                     connectDB_B.Content = "连接数据库";
+                    SQL_T.Text = "未连接数据库";
+                    SQL_T.IsEnabled = false;
+                    execute_B.IsEnabled = false;
+                    DataGrid.ItemsSource = null;
+                    Setting_B.IsEnabled = true;
                 }
                 connectDB_B.IsEnabled = true;
             }
