@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Configuration.Internal;
 using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Input;
